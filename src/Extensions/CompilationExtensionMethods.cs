@@ -1,0 +1,31 @@
+using System.Linq;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+
+namespace CSharpUpdater.Extensions
+{
+    static class CompilationExtensionMethods
+    {
+        public static ITypeSymbol FindTypeDeclarationByName(this CSharpCompilation compilation, string fqn)
+        {
+            // Source symbols are matched by simple name, so a name that is declared more than once
+            // makes SingleOrDefault throw.
+            var type = compilation.GetSymbolsWithName(candiate => candiate == fqn, SymbolFilter.Type)
+                                  .Cast<ITypeSymbol>()
+                                  .SingleOrDefault();
+
+            if (type != null) return type;
+
+            // Referenced assemblies are searched in reference order by metadata name, and the
+            // first match wins.
+            foreach (MetadataReference reference in compilation.References)
+            {
+                var assemblySymbol = (IAssemblySymbol) compilation.GetAssemblyOrModuleSymbol(reference);
+                var typeSymbol = assemblySymbol.GetTypeByMetadataName(fqn);
+                if (typeSymbol != null) return typeSymbol;
+            }
+            
+            return null;
+        }
+    }
+}
