@@ -44,7 +44,7 @@ namespace CSharpUpdater.Steps
 			var methodSignatureChangeConfig = ConfiguredUpdateFor(node, out resolvedMethod);
 			if (methodSignatureChangeConfig == null)
 				return;
-			UpdaterContext.Listener.Log(LogLevel.Warn, "{0}: delegates to method '{1}' cannot be automatically updated (signature change). Please, fix this manually.", node.PathAndLocation(), resolvedMethod);
+			UpdaterContext.Listener.Log(LogLevel.Warning, "{0}: delegates to method '{1}' cannot be automatically updated (signature change). Please, fix this manually.", node.PathAndLocation(), resolvedMethod);
 		}
 
 		private MethodSignatureChangeConfig ConfiguredUpdateFor(ExpressionSyntax expression, out IMethodSymbol resolvedMethod)

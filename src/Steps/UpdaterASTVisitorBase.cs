@@ -78,7 +78,7 @@ namespace CSharpUpdater.Steps
 			// Failures tied to members marked upgradable obsolete are expected and are not logged.
 			if (!RoslynResolutionFailureHelper.HasReferencesToObsoleteMembers(expression, UpdaterContext, _semanticModel))
 			{
-				UpdaterContext.Listener.Log(LogLevel.Warn,
+				UpdaterContext.Listener.Log(LogLevel.Warning,
 					"Failed to resolve '{0}' expression : {1}. This may cause expected updates to not be applied.",
 					expression, expression.PathAndLocation());
 			}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class Player : MonoBehaviour
+{
+    void Start()
+    {
+        var body = rigidbody;
+        gameObject.AddComponent("Rigidbody");
+    }
+}

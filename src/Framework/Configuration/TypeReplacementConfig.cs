@@ -1,0 +1,7 @@
+namespace APIUpdater.Framework.Configuration
+{
+    public class TypeReplacementConfig : UpdateConfig<TypeReferenceSpec>
+    {
+        public TypeReferenceSpec Target { get; set; }
+    }
+}
