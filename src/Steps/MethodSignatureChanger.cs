@@ -160,7 +160,7 @@ namespace CSharpUpdater.Steps
 					removalEnd = new SourcePosition(positionAfterArgSeparator.Line, positionAfterArgSeparator.Column - 1);
 				}
 			UpdateCollector.Insert(removalStart, "/*APIUpdater: ");
-			UpdateCollector.Insert(removalEnd, "*/");
+			UpdateCollector.Insert(new SourcePosition(removalEnd.Line, removalEnd.Column + 1), "*/");
 		}
 
 		private void RemoveSideEffectFreeArgument(int toBeRemovedIndex, ArgumentSyntax toBeRemoved, ArgumentListSyntax arguments)
@@ -187,7 +187,7 @@ namespace CSharpUpdater.Steps
 			var tmpVariableName = UniqueNameProvider.Instance.MakeName(name, tokenSpan.Start.Line, tokenSpan.Start.Column);
 			// The argument text is moved ahead of the statement; the later inserts turn it into
 			// "var name = <arg>; ".
-			var move = UpdateCollector.Move(new SourceRange(tokenSpan.Start, new SourcePosition(tokenSpan.End.Line, tokenSpan.End.Column + 1)), position);
+			var move = UpdateCollector.Move(tokenSpan, position);
 			move.InclusiveRange = false;
 			UpdateCollector.Insert(tokenSpan.Start, "var " + tmpVariableName + " = ");
 			UpdateCollector.Insert(tokenSpan.End, "; ");
