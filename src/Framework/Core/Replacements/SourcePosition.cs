@@ -14,10 +14,5 @@ namespace APIUpdater.Framework.Core.Replacements
         public int Line { get; private set; }
 
         public int Column { get; private set; }
-
-        public override string ToString()
-        {
-            return $"({Line},{Column})";
-        }
     }
 }

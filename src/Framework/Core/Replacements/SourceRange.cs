@@ -26,10 +26,5 @@ namespace APIUpdater.Framework.Core.Replacements
         {
             get { return Start.Line > 0 && End.Line > 0; }
         }
-
-        public override string ToString()
-        {
-            return $"{Start}-{End}";
-        }
     }
 }
