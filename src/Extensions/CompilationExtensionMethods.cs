@@ -8,11 +8,11 @@ namespace CSharpUpdater.Extensions
     {
         public static ITypeSymbol FindTypeDeclarationByName(this CSharpCompilation compilation, string fqn)
         {
-            // Source symbols are matched by simple name, so a name that is declared more than once
-            // makes SingleOrDefault throw.
-            var type = compilation.GetSymbolsWithName(candiate => candiate == fqn, SymbolFilter.Type)
+            // Source symbols are matched by simple or by qualified name, so a simple name that is
+            // declared more than once makes SingleOrDefault throw.
+            var type = compilation.GetSymbolsWithName(candiate => fqn.EndsWith(candiate), SymbolFilter.Type)
                                   .Cast<ITypeSymbol>()
-                                  .SingleOrDefault();
+                                  .SingleOrDefault(candidate => candidate.Name == fqn || candidate.AsTypeReferenceSpec().QualifiedName == fqn);
 
             if (type != null) return type;
 

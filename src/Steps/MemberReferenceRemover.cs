@@ -34,6 +34,8 @@ namespace CSharpUpdater.Steps
 
         public override void VisitMemberAccessExpression(MemberAccessExpressionSyntax node)
         {
+            base.VisitMemberAccessExpression(node);
+
             // Only member accesses directly invoked, as in a.M(), go on; a plain a.M without a
             // call ends in the null check in ReplaceIfRequired.
             ReplaceIfRequired(node, node.Expression, node.Name, node.Parent as InvocationExpressionSyntax, node.Name.GetLocation().GetLineSpan().StartLinePosition);
@@ -89,8 +91,8 @@ namespace CSharpUpdater.Steps
             ExpandArgumentsAsNeeded(memberSymbol, invocation);
             RemoveMemberReferenceAndKeepTargetExpressionIfRequired(target, node, name.Identifier, invocation, startOfMemberToRemove);
 
-            // Another pass runs only when the matched rule asks for it.
-            RequiresAnotherPass = recorded.ForceUpdateRound;
+            // Another pass runs when any matched rule asks for it.
+            RequiresAnotherPass |= recorded.ForceUpdateRound;
         }
 
         void RemoveMemberReferenceAndKeepTargetExpressionIfRequired(ExpressionSyntax target, ExpressionSyntax start, SyntaxToken identifier, InvocationExpressionSyntax invocationToRemove, Microsoft.CodeAnalysis.Text.LinePosition startOfMemberToRemove)
@@ -111,9 +113,11 @@ namespace CSharpUpdater.Steps
 
         void WrapStatementsInBlockIfNeeded(SyntaxNode invocation)
         {
-            // Assumes the call is inside an expression statement; a call used as a field
-            // initializer or lambda body has no such ancestor, and the cast result is null.
+            // A call used as a field initializer or lambda body has no expression statement to
+            // wrap.
             var statement = ((ExpressionStatementSyntax)invocation.FirstAncestorOrSelf<SyntaxNode>(node => node.IsKind(SyntaxKind.ExpressionStatement)));
+            if (statement == null)
+                return;
             // An embedded statement, such as the body of an if without braces, is wrapped in
             // braces so the declarations added for the arguments stay inside it.
             if (statement.Parent.IsKind(SyntaxKind.Block))

@@ -33,7 +33,7 @@ namespace CSharpUpdater.Steps
 
             UpdateCollector.Replace(replacementRange, replacementFullyQualifiedName);
 
-            RequiresAnotherPass = config.ForceUpdateRound;
+            RequiresAnotherPass |= config.ForceUpdateRound;
         }
 
         private static SourceRange ReplacementRangeFor(ISymbol resolved, SimpleNameSyntax nodeToReplace, MemberReferenceReplacementConfig replacement)
@@ -43,9 +43,8 @@ namespace CSharpUpdater.Steps
             var isResolvedIdentifierAMethodInvocation = resolved.Kind == SymbolKind.Method && !replacement.Target.IsMethod;
             if (isResolvedIdentifierAMethodInvocation)
             {
-                // SingleOrDefault throws if more than one invocation encloses the name and returns
-                // null if there is none.
-                var invocation = nodeToReplace.Ancestors(ascendOutOfTrivia: true).OfType<InvocationExpressionSyntax>().SingleOrDefault();
+                // The nearest invocation enclosing the name; null if there is none.
+                var invocation = nodeToReplace.Ancestors(ascendOutOfTrivia: true).OfType<InvocationExpressionSyntax>().FirstOrDefault();
                 return invocation.AsSourceRange();
             }
 
@@ -130,7 +129,7 @@ namespace CSharpUpdater.Steps
 				return false;
 			
 			// The flag is set even when the rename ends up as a commented-out initializer entry.
-			RequiresAnotherPass = replacement.ForceUpdateRound;
+			RequiresAnotherPass |= replacement.ForceUpdateRound;
 			
 			if (CommentedOutClashingNamedExpression(nodeToReplace, replacement.Target.MemberName))
 				return true;
@@ -389,7 +388,7 @@ namespace CSharpUpdater.Steps
 				firstArgumentLocation.Start);
 			UpdateCollector.Replace(nodeToReplace.AsSourceRange(), replacement.Target.MemberName);
 				
-			RequiresAnotherPass = replacement.ForceUpdateRound;	
+			RequiresAnotherPass |= replacement.ForceUpdateRound;	
 		}
 
 		protected override MethodRetargetConfig ConfigFor(MemberReferenceSpec member)

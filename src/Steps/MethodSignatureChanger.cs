@@ -30,7 +30,7 @@ namespace CSharpUpdater.Steps
 			ProcessInvocation(node, resolvedMethod.Name, methodSignatureChangeConfig.Removals);
 			// Configuration can ask for a further round, for example when this rewrite leaves code
 			// that a later pass must update again.
-			RequiresAnotherPass = methodSignatureChangeConfig.ForceUpdateRound;
+			RequiresAnotherPass |= methodSignatureChangeConfig.ForceUpdateRound;
 		}
 
 		public override void VisitMemberAccessExpression(MemberAccessExpressionSyntax node)

@@ -127,9 +127,8 @@ namespace CSharpUpdater.Steps
                 UpdateCollector.Replace(typeNode.AsSourceRange(), configForType.Replacement);
 
             movedFromNamespaces.Add(configForType.Config.Source.Namespace);
-            // Overwritten by every rewrite, so the last matched config decides whether another
-            // round runs.
-            RequiresAnotherPass = configForType.Config.ForceUpdateRound;
+            // Another round runs when any matched config asks for it.
+            RequiresAnotherPass |= configForType.Config.ForceUpdateRound;
             UpdaterContext.State |= APIUpdaterState.CodeUpdated;
             return true;
         }

@@ -51,7 +51,7 @@ namespace CSharpUpdater.Steps
 					UpdateResolvedComponentType(invocationExpression, resolvedComponentType, nsChange);
 					// Only a resolved rewrite can request another pass; the helper route never
 					// sets the flag.
-					RequiresAnotherPass = config.ForceUpdateRound;
+					RequiresAnotherPass |= config.ForceUpdateRound;
 				}
 			}
 		}

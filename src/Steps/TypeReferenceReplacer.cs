@@ -62,7 +62,7 @@ namespace CSharpUpdater.Steps
 			var replacement = updateConfig.Target.TypeQualifiedName.ILToSourceCodeName()
 				.QualifyAsRequired(updateConfig.Target.Namespace, Usings, semanticModel);
 			UpdateCollector.Replace(node.AsSourceRange(), replacement);
-			RequiresAnotherPass = updateConfig.ForceUpdateRound;
+			RequiresAnotherPass |= updateConfig.ForceUpdateRound;
 		}
 
 		static bool IsNestedTypeOf(SymbolInfo inner, SymbolInfo outer)

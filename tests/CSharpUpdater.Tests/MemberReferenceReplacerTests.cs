@@ -9,12 +9,14 @@ namespace Lib {
     public class Api {
         [Obsolete(""(UnityUpgradable)"", true)] public void OldName(int x) { }
         public void NewName(int x) { }
+        [Obsolete(""(UnityUpgradable)"", true)] public void Oldest(int x) { }
+        [Obsolete(""(UnityUpgradable)"", true)] public static int Count() { return 0; }
         [Obsolete(""(UnityUpgradable)"", true)] public static void StaticOld() { }
         [Obsolete(""(UnityUpgradable)"", true)] public int GetSize() { return 0; }
         public int Size { get { return 0; } }
         [Obsolete(""(UnityUpgradable)"", true)] public void Old(int x) { }
     }
-    public static class Helpers { public static void StaticNew() { } }
+    public static class Helpers { public static void StaticNew() { } public static int Total { get { return 0; } } }
     public class Opts { [Obsolete(""(UnityUpgradable)"", true)] public int Speed; public int Velocity; }
 }
 namespace Ext { public static class ApiExtensions { public static void Renamed(this Lib.Api a, int x) { } } }");
@@ -40,6 +42,14 @@ member Lib.Opts::Speed Lib.Opts::Velocity";
 
             Assert.Equal("using Lib;using Ext;\nclass A { void M(Api a) { var s = a.Size; a.Renamed(2); var p = new Opts {/* Speed = 1,*/ Velocity = 2 }; } }", result.Script);
             Assert.DoesNotContain("error CS", Updater.Run("", result.Script, Api).Output);
+        }
+
+        [Fact]
+        public void ReplacesACallInAnArgumentAndRunsAnotherPassWhenAnyRuleAsks()
+        {
+            var result = Updater.Run(Rules + "\nmember Lib.Api::Oldest(System.Int32) Lib.Api::OldName(System.Int32) !\nmember Lib.Api::Count() Lib.Helpers::Total", "using Lib;\nclass A { void P(int i) { } void M(Api a) { a.Oldest(1); a.OldName(2); P(Api.Count()); } }", Api);
+
+            Assert.Equal("using Lib;\nclass A { void P(int i) { } void M(Api a) { a.NewName(1); a.NewName(2); P(Helpers.Total); } }", result.Script);
         }
     }
 }

@@ -4,7 +4,7 @@ namespace CSharpUpdater.Tests
 {
     public class MethodSignatureChangerTests
     {
-        static readonly string Api = Updater.Api("namespace Lib { public class Api { [System.Obsolete(\"(UnityUpgradable)\", true)] public void Draw(int x, int y) { } public void Draw(int x) { } [System.Obsolete(\"(UnityUpgradable)\", true)] public void Paint(int x, int y) { } public void Paint(int y) { } } }");
+        static readonly string Api = Updater.Api("namespace Lib { public class Api { [System.Obsolete(\"(UnityUpgradable)\", true)] public void Draw(int x, int y) { } public void Draw(int x) { } [System.Obsolete(\"(UnityUpgradable)\", true)] public void Draw(int x, int y, int z) { } [System.Obsolete(\"(UnityUpgradable)\", true)] public void Paint(int x, int y) { } public void Paint(int y) { } } }");
 
         const string Rules = "signature Lib.Api::Draw(System.Int32,System.Int32) 1\nsignature Lib.Api::Paint(System.Int32,System.Int32) 0";
 
@@ -17,6 +17,14 @@ namespace CSharpUpdater.Tests
         public void RemovesTheArgument()
         {
             Assert.Contains("void M(Api a) { a.Draw(1); }", Update("void M(Api a) { a.Draw(1, 2); }").Script);
+        }
+
+        [Fact]
+        public void RunsAnotherPassWhenAnyMatchedRuleAsks()
+        {
+            var result = Updater.Run("signature Lib.Api::Draw(System.Int32,System.Int32,System.Int32) 2 !\n" + Rules, "class A { void M(Lib.Api a) { a.Draw(1, 2, 3); a.Paint(4, 5); } }", Api);
+
+            Assert.Equal("class A { void M(Lib.Api a) { a.Draw(1); a.Paint(5); } }", result.Script);
         }
 
         [Fact]

@@ -26,5 +26,13 @@ namespace CSharpUpdater.Tests
 
             Assert.Equal("using F = NewNs.Foo;\nclass A { F f; }", Updater.Run(Rules, "using F = OldNs.Foo;\nclass A { F f; }", Api).Script);
         }
+
+        [Fact]
+        public void RunsAnotherPassWhenAnyMatchedRuleAsks()
+        {
+            var result = Updater.Run("namespace OldNs.Foo MidNs !\nnamespace MidNs.Foo NewNs\nnamespace OldNs.Bar Other", "class A { OldNs.Foo f; OldNs.Bar b; }", Api);
+
+            Assert.Equal("class A { NewNs.Foo f; Other.Bar b; }", result.Script);
+        }
     }
 }

@@ -15,5 +15,14 @@ namespace CSharpUpdater.Tests
             Assert.Equal("class B { Lib.NewType b = new Lib.NewType(); }",
                          Updater.Run(rules, "class B { Lib.OldType b = new Lib.OldType(); }", api).Script);
         }
+
+        [Fact]
+        public void RunsAnotherPassWhenAnyMatchedRuleAsks()
+        {
+            var api = Updater.Api("namespace Lib { [System.Obsolete(\"(UnityUpgradable)\")] public class First { } public class Second { } [System.Obsolete(\"(UnityUpgradable)\")] public class OldType { } public class NewType { } }");
+
+            Assert.Equal("class A { Lib.NewType a; Lib.NewType b; }",
+                         Updater.Run("type Lib.First Lib.OldType !\ntype Lib.OldType Lib.NewType\ntype Lib.Second Lib.NewType", "class A { Lib.First a; Lib.Second b; }", api).Script);
+        }
     }
 }
