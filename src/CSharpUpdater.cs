@@ -112,10 +112,10 @@ namespace CSharpUpdater
             // Defines are passed as preprocessor symbols, so code under inactive #if branches is
             // not parsed into nodes and is never rewritten.
             var options = new CSharpParseOptions(Microsoft.CodeAnalysis.CSharp.LanguageVersion.CSharp7_1, DocumentationMode.Parse, SourceCodeKind.Regular, parameters.Defines);
-            var syntaxTress = new Microsoft.CodeAnalysis.SyntaxTree[inputs.Length];
-            Parallel.For(0, inputs.Length, index => syntaxTress[index] = SyntaxFactory.ParseSyntaxTree(inputs[index].Contents, options, inputs[index].FileName));
+            var syntaxTrees = new Microsoft.CodeAnalysis.SyntaxTree[inputs.Length];
+            Parallel.For(0, inputs.Length, index => syntaxTrees[index] = SyntaxFactory.ParseSyntaxTree(inputs[index].Contents, options, inputs[index].FileName));
             var syntaxTreeToSourceFileMapping = new Dictionary<Microsoft.CodeAnalysis.SyntaxTree, SourceFile>(inputs.Length);
-            for (int i = 0; i < inputs.Length;++i) syntaxTreeToSourceFileMapping[syntaxTress[i]] = inputs[i];
+            for (int i = 0; i < inputs.Length;++i) syntaxTreeToSourceFileMapping[syntaxTrees[i]] = inputs[i];
             return syntaxTreeToSourceFileMapping;
         }
 

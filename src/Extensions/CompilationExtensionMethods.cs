@@ -10,7 +10,7 @@ namespace CSharpUpdater.Extensions
         {
             // Source symbols are matched by simple or by qualified name, so a simple name that is
             // declared more than once makes SingleOrDefault throw.
-            var type = compilation.GetSymbolsWithName(candiate => fqn.EndsWith(candiate), SymbolFilter.Type)
+            var type = compilation.GetSymbolsWithName(candidate => fqn.EndsWith(candidate), SymbolFilter.Type)
                                   .Cast<ITypeSymbol>()
                                   .SingleOrDefault(candidate => candidate.Name == fqn || candidate.AsTypeReferenceSpec().QualifiedName == fqn);
 

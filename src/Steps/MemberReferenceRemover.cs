@@ -26,7 +26,7 @@ namespace CSharpUpdater.Steps
             // A bare-name call is handled here only if it names a static member of a type brought
             // in by "using static"; calls written as member access go through
             // VisitMemberAccessExpression.
-            if (!IsMethodDeclaredInStaticalyImportedType(node, invoked))
+            if (!IsMethodDeclaredInStaticallyImportedType(node, invoked))
                 return;
 
             ReplaceIfRequired(node, node.Expression, node.Expression.FirstAncestorOrSelf<SimpleNameSyntax>(), node, node.Expression.GetLocation().GetLineSpan().StartLinePosition);
@@ -58,7 +58,7 @@ namespace CSharpUpdater.Steps
             ReplaceIfRequired(node, node.Expression, member.Name, invocation, startOfMemberToRemove);
         }
 
-        static bool IsMethodDeclaredInStaticalyImportedType(InvocationExpressionSyntax node, SymbolInfo invoked)
+        static bool IsMethodDeclaredInStaticallyImportedType(InvocationExpressionSyntax node, SymbolInfo invoked)
         {
             if (!node.Expression.IsKind(SyntaxKind.IdentifierName))
                 return false;

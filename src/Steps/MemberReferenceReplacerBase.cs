@@ -241,8 +241,8 @@ namespace CSharpUpdater.Steps
 			// another entry already assigns the target name. Renaming in place would otherwise
 			// assign the same member twice in one initializer.
 			var referenced = elements.SingleOrDefault(ae => IdentifierEquals(ae, tbr));
-			bool elementColides = elements.Any(ae => IdentifierEquals(ae, replacementName));
-			if (!elementColides || referenced == null)
+			bool elementCollides = elements.Any(ae => IdentifierEquals(ae, replacementName));
+			if (!elementCollides || referenced == null)
 				return SourceRange.InvalidRange;
 
 			var originalExpressionParentLineSpan = referenced.GetLocation().GetLineSpan();
