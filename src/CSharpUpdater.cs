@@ -34,7 +34,7 @@ namespace CSharpUpdater
             // Parsing runs in parallel, but each tree stays paired with its own SourceFile so
             // results can be written back to the right input.
             var syntaxTrees = ParseSyntaxTrees(inputs, parameters);
-            var compilationUnit = CreateCSharpCompilationFrom(syntaxTrees.Keys, parameters, logger);
+            var compilation = CreateCSharpCompilationFrom(syntaxTrees.Keys, parameters, logger);
 
             // A null filter means every tree is processed, which happens only when forceUpdate is
             // set.
@@ -45,11 +45,11 @@ namespace CSharpUpdater
                 // different folders both pass if either one has a non-hidden diagnostic.
                 syntaxTreeFilter = new SortedSet<string>(
 
-                    compilationUnit.GetDiagnostics().Where(d => d.Location.IsInSource
+                    compilation.GetDiagnostics().Where(d => d.Location.IsInSource
                                                                 && d.Severity != DiagnosticSeverity.Hidden)
                                    .Select(d => Path.GetFileName(d.Location.SourceTree.FilePath)));
             }
-            foreach (SyntaxTree syntaxTree in compilationUnit.SyntaxTrees)
+            foreach (SyntaxTree syntaxTree in compilation.SyntaxTrees)
             {
                 if (syntaxTreeFilter != null
                     && !syntaxTreeFilter.Contains(Path.GetFileName(syntaxTree.FilePath)))
@@ -59,7 +59,7 @@ namespace CSharpUpdater
 
                 // A fresh context per tree keeps one file's collected replacements and error state
                 // from leaking into the next file.
-                var updaterContext = new CSharpUpdaterContext(compilationUnit, Configuration, logger);
+                var updaterContext = new CSharpUpdaterContext(compilation, Configuration, logger);
                 var pipeline = BuildPipeline(updaterContext);
                 foreach (var step in pipeline)
                 {
@@ -102,9 +102,9 @@ namespace CSharpUpdater
             }
             // Only compile errors are reported here; the compilation is built and returned even
             // when errors exist.
-            CSharpCompilation compilationUnit = CSharpCompilation.Create("APIUpdater-CSharp", trees, AssemblyReferencesFrom(parameters.References), options);
-            ReportCompilerErrors(compilationUnit, logger);
-            return compilationUnit;
+            CSharpCompilation compilation = CSharpCompilation.Create("APIUpdater-CSharp", trees, AssemblyReferencesFrom(parameters.References), options);
+            ReportCompilerErrors(compilation, logger);
+            return compilation;
         }
 
         private static Dictionary<Microsoft.CodeAnalysis.SyntaxTree, SourceFile> ParseSyntaxTrees(SourceFile[] inputs, UpdaterParameters parameters)
@@ -119,11 +119,11 @@ namespace CSharpUpdater
             return syntaxTreeToSourceFileMapping;
         }
 
-        private void ReportCompilerErrors(CSharpCompilation compilationUnit, ConsoleUpdateListener logger)
+        private void ReportCompilerErrors(CSharpCompilation compilation, ConsoleUpdateListener logger)
         {
             // Errors whose message carries "(UnityUpgradable)" are expected before the update, so
             // they are not logged.
-            var compilerErrors = compilationUnit.GetDiagnostics().Where(err =>
+            var compilerErrors = compilation.GetDiagnostics().Where(err =>
                                                                             err.Severity == DiagnosticSeverity.Error
                                                                             && !err.GetMessage().Contains("(UnityUpgradable)"));
             if (!compilerErrors.Any()) return;

@@ -160,18 +160,18 @@ namespace CSharpUpdater.Extensions
             m = m.ConstructedFrom;
             // By-ref parameters (ref, out, in) get a trailing "&" so they differ from by-value
             // ones of the same type.
-            var thisExists = m.Parameters.Select(up => up.Type.NamespaceQualifiedName() + (up.RefKind == RefKind.None ? string.Empty : "&")).ToList();
+            var parameterTypes = m.Parameters.Select(parameter => parameter.Type.NamespaceQualifiedName() + (parameter.RefKind == RefKind.None ? string.Empty : "&")).ToList();
 
             // A reduced extension call leaves out the "this" parameter, so the receiver type is
             // put back in front to match the declared signature.
             if (m.IsExtensionMethod && m.MethodKind == MethodKind.ReducedExtension)
             {
-                thisExists.Insert(0, m.ReceiverType.NamespaceQualifiedName());
+                parameterTypes.Insert(0, m.ReceiverType.NamespaceQualifiedName());
             }
 
             m = m.ConstructedFrom;
 
-            var result = new MemberReferenceSpec(m.ContainingType.AsTypeReferenceSpec(), m.Name, m.ReturnType.AsTypeReferenceSpec(), true, thisExists.ToArray());
+            var result = new MemberReferenceSpec(m.ContainingType.AsTypeReferenceSpec(), m.Name, m.ReturnType.AsTypeReferenceSpec(), true, parameterTypes.ToArray());
             // Since the method is the unconstructed definition, these are the type parameter names
             // such as "T", not the call's type arguments.
             result.GenericArguments = m.TypeArguments.Select(tp => tp.Name).ToList();

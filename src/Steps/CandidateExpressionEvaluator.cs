@@ -38,8 +38,8 @@ namespace CSharpUpdater.Steps
 
         public override ValidationResult VisitIdentifierName(IdentifierNameSyntax node)
         {
-            var typeSymbol = _semanticModel.GetSymbolInfo(node);
-            var symbol = typeSymbol.Symbol ?? typeSymbol.CandidateSymbols.FirstOrDefault();
+            var symbolInfo = _semanticModel.GetSymbolInfo(node);
+            var symbol = symbolInfo.Symbol ?? symbolInfo.CandidateSymbols.FirstOrDefault();
 
             // The semantic model would not return the symbol when it is an inaccessible field (private/protected member of a class) and hence this.X or X would fail.
             // This is not a problem for our validation strategy, as we are ok with the symbol being either a namespace or if it cannot be determined.

@@ -50,14 +50,14 @@ namespace CSharpUpdater.Steps
             var qualifiedName = config.PropertyType.QualifyAsRequired(thingSymbolInfo.Symbol.ContainingNamespace.Name, Usings, sm);
 
             var lineSpan = expressionToReplace.GetLocation().GetLineSpan();
-            var newOrEqualIsReplacement = $"GetComponent<{qualifiedName}>()";
+            var replacement = $"GetComponent<{qualifiedName}>()";
 
             // Roslyn positions start at zero, so the start goes to one-based line and column; the
             // end column is left unshifted, making the range end on the last character
             // inclusively.
             var startPosition = new APIUpdater.Framework.Core.Replacements.SourcePosition(lineSpan.StartLinePosition.Line + 1, lineSpan.StartLinePosition.Character + 1);
             var endPosition = new APIUpdater.Framework.Core.Replacements.SourcePosition(lineSpan.EndLinePosition.Line + 1, lineSpan.EndLinePosition.Character);
-            UpdateCollector.Replace(new APIUpdater.Framework.Core.Replacements.SourceRange(startPosition, endPosition), newOrEqualIsReplacement);
+            UpdateCollector.Replace(new APIUpdater.Framework.Core.Replacements.SourceRange(startPosition, endPosition), replacement);
 
             // Asks for another pass so code made by this replacement is analysed again.
             RequiresAnotherPass = true;

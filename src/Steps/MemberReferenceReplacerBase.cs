@@ -165,11 +165,11 @@ namespace CSharpUpdater.Steps
 				return true;
 			}
 
-			var englobingTypeReplacement = Configuration.TypesToReplace
+			var declaringTypeReplacement = Configuration.TypesToReplace
 				.SingleOrDefault(t => replacement.Source.DeclaringType.Matches(t.Source));
-			bool replacingEnglobingType = englobingTypeReplacement != null &&
-				replacement.Target.DeclaringType.Matches(englobingTypeReplacement.Target);
-			return replacingEnglobingType;
+			bool replacingDeclaringType = declaringTypeReplacement != null &&
+				replacement.Target.DeclaringType.Matches(declaringTypeReplacement.Target);
+			return replacingDeclaringType;
 		}
 
 		protected bool IsReplacingInstanceMethodWithExtension(ISymbol originalMember, MemberReferenceReplacementConfig replacement)
@@ -235,12 +235,12 @@ namespace CSharpUpdater.Steps
 			return true;
 		}
 
-		private SourceRange RangeToCommentOutDueToClashingNameInObjectInitializer(IEnumerable<AssignmentExpressionSyntax> elements, SimpleNameSyntax tbr, string replacementName)
+		private SourceRange RangeToCommentOutDueToClashingNameInObjectInitializer(IEnumerable<AssignmentExpressionSyntax> elements, SimpleNameSyntax nameToReplace, string replacementName)
 		{
 			// An entry is commented out only when the renamed member's assignment is present and
 			// another entry already assigns the target name. Renaming in place would otherwise
 			// assign the same member twice in one initializer.
-			var referenced = elements.SingleOrDefault(ae => IdentifierEquals(ae, tbr));
+			var referenced = elements.SingleOrDefault(ae => IdentifierEquals(ae, nameToReplace));
 			bool elementCollides = elements.Any(ae => IdentifierEquals(ae, replacementName));
 			if (!elementCollides || referenced == null)
 				return SourceRange.InvalidRange;
@@ -278,12 +278,12 @@ namespace CSharpUpdater.Steps
 			return ie.Identifier.ValueText == identifier;
 		}
 
-		private bool IdentifierEquals(AssignmentExpressionSyntax ae, SimpleNameSyntax tbr)
+		private bool IdentifierEquals(AssignmentExpressionSyntax ae, SimpleNameSyntax nameToReplace)
 		{
 			var ie = ae.Left as IdentifierNameSyntax;
 			if (ie == null)
 				return false;
-			return ie.Identifier == tbr.Identifier;
+			return ie.Identifier == nameToReplace.Identifier;
 		}
 
 		private static string ReplacementFor(ISymbol original, MemberReferenceReplacementConfig replacement)

@@ -70,12 +70,12 @@ namespace CSharpUpdater.Steps
 				: namespaceChangeConfig.Target + "." +
 				  resolvedComponentType.Name;
 
-			// The string argument is removed and "<Type>" is inserted after the open parenthesis;
+			// The string argument is removed and "<Type>" is inserted before the open parenthesis;
 			// the +1 on line and character turns Roslyn's zero-based position into a one-based
 			// one, so line 4 column 10 becomes (5,11).
 			UpdateCollector.Replace(invocationExpression.ArgumentList.Arguments.Single().AsSourceRange(), "");
-			var lastPos = invocationExpression.ArgumentList.DescendantTokens().FirstOrDefault(t => t.IsKind(SyntaxKind.OpenParenToken)).GetLocation().GetLineSpan().StartLinePosition;
-			UpdateCollector.Insert(new SourcePosition(lastPos.Line + 1, lastPos.Character + 1), "<" + typeReference + ">");
+			var openParenPosition = invocationExpression.ArgumentList.DescendantTokens().FirstOrDefault(t => t.IsKind(SyntaxKind.OpenParenToken)).GetLocation().GetLineSpan().StartLinePosition;
+			UpdateCollector.Insert(new SourcePosition(openParenPosition.Line + 1, openParenPosition.Character + 1), "<" + typeReference + ">");
 		}
 
 		private void UpdateUnresolvableComponentType(InvocationExpressionSyntax invocationExpression,
@@ -86,11 +86,11 @@ namespace CSharpUpdater.Steps
 			// argument list.
 			var parentMemberAccess = invocationExpression.Expression as MemberAccessExpressionSyntax;
 			var receiver = parentMemberAccess == null ? invocationExpression.Expression : parentMemberAccess.Expression;
-			bool wasVoidCall = parentMemberAccess == null;
+			bool hasNoReceiver = parentMemberAccess == null;
 
 			UpdateCollector.Insert(receiver.AsSourcePosition(),
-				ScriptUpdatingConstants.RuntimeHelperClass.FullName + (wasVoidCall ? "." : ""));
-			if (wasVoidCall)
+				ScriptUpdatingConstants.RuntimeHelperClass.FullName + (hasNoReceiver ? "." : ""));
+			if (hasNoReceiver)
 			{
 				UpdateCollector.Insert(componentArg.AsSourcePosition(), "this");
 			}
@@ -109,7 +109,7 @@ namespace CSharpUpdater.Steps
 		/// <summary>
 		/// Lookup order: the name as written, then under UnityEngine, then under each using, then a
 		/// configured namespace move of the name, then a move of each using-qualified name. The
-		/// first hit wins and nsChange is set only by the move steps.
+		/// first hit wins and namespaceChangeConfig is set only by the move steps.
 		/// </summary>
 		private ITypeSymbol TryResolveComponentType(string literalComponentName, out MoveToNamespaceConfig namespaceChangeConfig)
 		{
