@@ -90,15 +90,12 @@ namespace CSharpUpdater
         private CSharpCompilation CreateCSharpCompilationFrom(IEnumerable<SyntaxTree> trees, UpdaterParameters parameters, ConsoleUpdateListener logger)
         {
             CSharpCompilationOptions options = new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary);
+            // "unsafe" with no value or "+" enables unsafe code, and any other value disables
+            // it; without the key the compiler default stays.
+            if (parameters.Features.ContainsKey("unsafe"))
             {
-                string unsafeOption;
-                // "unsafe" with no value or "+" enables unsafe code, and any other value disables
-                // it; without the key the compiler default stays.
-                if (parameters.Features.ContainsKey("unsafe"))
-                {
-                    unsafeOption = parameters.Features["unsafe"];
-                    options = options.WithAllowUnsafe(unsafeOption == "+" || string.IsNullOrWhiteSpace(unsafeOption));
-                }
+                var unsafeOption = parameters.Features["unsafe"];
+                options = options.WithAllowUnsafe(unsafeOption == "+" || string.IsNullOrWhiteSpace(unsafeOption));
             }
             // Only compile errors are reported here; the compilation is built and returned even
             // when errors exist.
@@ -107,14 +104,14 @@ namespace CSharpUpdater
             return compilation;
         }
 
-        private static Dictionary<Microsoft.CodeAnalysis.SyntaxTree, SourceFile> ParseSyntaxTrees(SourceFile[] inputs, UpdaterParameters parameters)
+        private static Dictionary<SyntaxTree, SourceFile> ParseSyntaxTrees(SourceFile[] inputs, UpdaterParameters parameters)
         {
             // Defines are passed as preprocessor symbols, so code under inactive #if branches is
             // not parsed into nodes and is never rewritten.
-            var options = new CSharpParseOptions(Microsoft.CodeAnalysis.CSharp.LanguageVersion.CSharp7_1, DocumentationMode.Parse, SourceCodeKind.Regular, parameters.Defines);
-            var syntaxTrees = new Microsoft.CodeAnalysis.SyntaxTree[inputs.Length];
+            var options = new CSharpParseOptions(LanguageVersion.CSharp7_1, DocumentationMode.Parse, SourceCodeKind.Regular, parameters.Defines);
+            var syntaxTrees = new SyntaxTree[inputs.Length];
             Parallel.For(0, inputs.Length, index => syntaxTrees[index] = SyntaxFactory.ParseSyntaxTree(inputs[index].Contents, options, inputs[index].FileName));
-            var syntaxTreeToSourceFileMapping = new Dictionary<Microsoft.CodeAnalysis.SyntaxTree, SourceFile>(inputs.Length);
+            var syntaxTreeToSourceFileMapping = new Dictionary<SyntaxTree, SourceFile>(inputs.Length);
             for (int i = 0; i < inputs.Length;++i) syntaxTreeToSourceFileMapping[syntaxTrees[i]] = inputs[i];
             return syntaxTreeToSourceFileMapping;
         }

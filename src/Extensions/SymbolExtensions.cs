@@ -169,8 +169,6 @@ namespace CSharpUpdater.Extensions
                 parameterTypes.Insert(0, m.ReceiverType.NamespaceQualifiedName());
             }
 
-            m = m.ConstructedFrom;
-
             var result = new MemberReferenceSpec(m.ContainingType.AsTypeReferenceSpec(), m.Name, m.ReturnType.AsTypeReferenceSpec(), true, parameterTypes.ToArray());
             // Since the method is the unconstructed definition, these are the type parameter names
             // such as "T", not the call's type arguments.

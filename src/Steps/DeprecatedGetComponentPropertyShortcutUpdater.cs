@@ -1,5 +1,6 @@
 using System.Linq;
 using APIUpdater.Framework.Configuration;
+using APIUpdater.Framework.Core.Replacements;
 using CSharpUpdater.Extensions;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -55,9 +56,9 @@ namespace CSharpUpdater.Steps
             // Roslyn positions start at zero, so the start goes to one-based line and column; the
             // end column is left unshifted, making the range end on the last character
             // inclusively.
-            var startPosition = new APIUpdater.Framework.Core.Replacements.SourcePosition(lineSpan.StartLinePosition.Line + 1, lineSpan.StartLinePosition.Character + 1);
-            var endPosition = new APIUpdater.Framework.Core.Replacements.SourcePosition(lineSpan.EndLinePosition.Line + 1, lineSpan.EndLinePosition.Character);
-            UpdateCollector.Replace(new APIUpdater.Framework.Core.Replacements.SourceRange(startPosition, endPosition), replacement);
+            var startPosition = new SourcePosition(lineSpan.StartLinePosition.Line + 1, lineSpan.StartLinePosition.Character + 1);
+            var endPosition = new SourcePosition(lineSpan.EndLinePosition.Line + 1, lineSpan.EndLinePosition.Character);
+            UpdateCollector.Replace(new SourceRange(startPosition, endPosition), replacement);
 
             // Asks for another pass so code made by this replacement is analysed again.
             RequiresAnotherPass = true;

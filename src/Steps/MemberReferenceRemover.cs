@@ -1,8 +1,10 @@
 using APIUpdater.Framework.Configuration;
+using APIUpdater.Framework.Core.Replacements;
 using CSharpUpdater.Extensions;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.CodeAnalysis.Text;
 using System.Linq;
 
 namespace CSharpUpdater.Steps
@@ -72,7 +74,7 @@ namespace CSharpUpdater.Steps
             return compilationUnit.Usings.Any(u => u.StaticKeyword.IsKind(SyntaxKind.StaticKeyword) && u.Name.ToString() == invoked.Symbol.ContainingSymbol.ToDisplayString());
         }
 
-        void ReplaceIfRequired(ExpressionSyntax node, ExpressionSyntax target, SimpleNameSyntax name, InvocationExpressionSyntax invocation, Microsoft.CodeAnalysis.Text.LinePosition startOfMemberToRemove)
+        void ReplaceIfRequired(ExpressionSyntax node, ExpressionSyntax target, SimpleNameSyntax name, InvocationExpressionSyntax invocation, LinePosition startOfMemberToRemove)
         {
             if (invocation == null)
                 return;
@@ -95,7 +97,7 @@ namespace CSharpUpdater.Steps
             RequiresAnotherPass |= recorded.ForceUpdateRound;
         }
 
-        void RemoveMemberReferenceAndKeepTargetExpressionIfRequired(ExpressionSyntax target, ExpressionSyntax start, SyntaxToken identifier, InvocationExpressionSyntax invocationToRemove, Microsoft.CodeAnalysis.Text.LinePosition startOfMemberToRemove)
+        void RemoveMemberReferenceAndKeepTargetExpressionIfRequired(ExpressionSyntax target, ExpressionSyntax start, SyntaxToken identifier, InvocationExpressionSyntax invocationToRemove, LinePosition startOfMemberToRemove)
         {
             var syntaxWalker = new MemberReferenceRemoverVisitor(start, startOfMemberToRemove, identifier, invocationToRemove, UpdateCollector, GetSemanticModel(start.SyntaxTree));
             target.Accept(syntaxWalker);
@@ -115,7 +117,7 @@ namespace CSharpUpdater.Steps
         {
             // A call used as a field initializer or lambda body has no expression statement to
             // wrap.
-            var statement = ((ExpressionStatementSyntax)invocation.FirstAncestorOrSelf<SyntaxNode>(node => node.IsKind(SyntaxKind.ExpressionStatement)));
+            var statement = invocation.FirstAncestorOrSelf<ExpressionStatementSyntax>();
             if (statement == null)
                 return;
             // An embedded statement, such as the body of an if without braces, is wrapped in
@@ -125,7 +127,7 @@ namespace CSharpUpdater.Steps
 
             var location = statement.AsSourceRange();
             UpdateCollector.Insert(location.Start, "{");
-            UpdateCollector.Insert(new APIUpdater.Framework.Core.Replacements.SourcePosition(location.End.Line, location.End.Column + 1), "}");
+            UpdateCollector.Insert(new SourcePosition(location.End.Line, location.End.Column + 1), "}");
         }
 
         void AddArgumentsTo(ArgumentListSyntax argumentList, string namePrefix)

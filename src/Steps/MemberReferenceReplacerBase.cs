@@ -118,7 +118,7 @@ namespace CSharpUpdater.Steps
 			// For a generic name, only the identifier is replaced, so the type argument list stays
 			// in place.
 			var identifierSpan = nodeToReplace is GenericNameSyntax ? 
-				((GenericNameSyntax) nodeToReplace).Identifier.GetLocation().GetLineSpan() : nodeToReplace.GetLocation().GetLineSpan();
+				nodeToReplace.Identifier.GetLocation().GetLineSpan() : nodeToReplace.GetLocation().GetLineSpan();
 			var start = nodeToReplace.GetLocation().GetLineSpan().StartLinePosition.AsSourcePosition();
 			var end = identifierSpan.EndLinePosition.AsSourcePositionOffsetedByOne();
 
@@ -126,7 +126,7 @@ namespace CSharpUpdater.Steps
 			// "Foo()" is replaced as a whole by the new name.
 			if (IsMethodBeingReplacedWithProperty(member, replacement))
 			{
-				var invocation = nodeToReplace.FirstAncestorOrSelf<InvocationExpressionSyntax>(i => true);
+				var invocation = nodeToReplace.FirstAncestorOrSelf<InvocationExpressionSyntax>();
 				if (invocation != null)
 					end = invocation.ArgumentList.GetLocation().GetLineSpan().EndLinePosition.AsSourcePositionOffsetedByOne();
 			}

@@ -31,7 +31,7 @@ namespace CSharpUpdater.Steps
             // name is remembered so bare uses of it are never prefixed.
             if(node.Alias != null)
             {
-                aliasedTypes.Add(((SimpleNameSyntax)node.Alias.Name).Identifier.Text);
+                aliasedTypes.Add(node.Alias.Name.Identifier.Text);
                 node.Name.Accept(this);
                 return;
             }
