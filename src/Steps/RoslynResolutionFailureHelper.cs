@@ -14,11 +14,11 @@ namespace CSharpUpdater.Steps
 	/// </summary>
 	internal class RoslynResolutionFailureHelper : CSharpSyntaxVisitor<bool>
 	{
+		private readonly SemanticModel _semanticModel;
 		/// <summary>
 		/// Expressions already visited; parent and child visits call each other, and this stops the
 		/// loop.
 		/// </summary>
-		private readonly SemanticModel _semanticModel;
 		private readonly ISet<ExpressionSyntax> seen;
 
 		RoslynResolutionFailureHelper(SemanticModel semanticModel) {
