@@ -125,7 +125,6 @@ namespace CSharpUpdater.Steps
                 
 		private LinePosition InvocationExpressionEndLocationFor()
 		{
-                    bool _;
 		    return InvocationExpressionEndLocationFor(out _);
 		}
 
